@@ -1,0 +1,61 @@
+using System.Security.Cryptography;
+using TorvaRen.Sdk;
+
+namespace BonusTools.Tests;
+
+public class ActivationKeyManagerTests
+{
+    private readonly string _product = "bonustools-tests-" + Guid.NewGuid().ToString("N");
+
+    [Fact]
+    public void SavedKeyIsStoredEncryptedReadBackAndDeleted()
+    {
+        try
+        {
+            ActivationKeyManager.SaveActivationKey("AAAA-BBBB-CCCC-DDDD", "secret", _product);
+
+            Assert.True(ActivationKeyManager.HasActivationKey(_product));
+            string file = Directory.GetFiles(
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TorvaRen", "ActivationKeys"),
+                _product + ".*").Single();
+            Assert.DoesNotContain("AAAA-BBBB", File.ReadAllText(file));
+            Assert.Equal("AAAA-BBBB-CCCC-DDDD", ActivationKeyManager.ReadActivationKey("secret", _product));
+
+            Assert.True(ActivationKeyManager.DeleteActivationKey(_product));
+            Assert.False(ActivationKeyManager.HasActivationKey(_product));
+            Assert.Null(ActivationKeyManager.ReadActivationKey("secret", _product));
+            Assert.False(ActivationKeyManager.DeleteActivationKey(_product));
+        }
+        finally
+        {
+            ActivationKeyManager.DeleteActivationKey(_product);
+        }
+    }
+
+    [Fact]
+    public void WrongPassphraseFails()
+    {
+        try
+        {
+            ActivationKeyManager.SaveActivationKey("AAAA-BBBB-CCCC-DDDD", "secret", _product);
+            Assert.ThrowsAny<CryptographicException>(() => ActivationKeyManager.ReadActivationKey("other", _product));
+        }
+        finally
+        {
+            ActivationKeyManager.DeleteActivationKey(_product);
+        }
+    }
+
+    [Fact]
+    public void BlankArgumentsThrow()
+    {
+        Assert.Throws<ArgumentException>("activationKey", () => ActivationKeyManager.SaveActivationKey(" ", "secret", _product));
+        Assert.Throws<ArgumentException>("passphrase", () => ActivationKeyManager.SaveActivationKey("KEY", "", _product));
+        Assert.Throws<ArgumentException>("productCode", () => ActivationKeyManager.SaveActivationKey("KEY", "secret", ""));
+        Assert.Throws<ArgumentException>("passphrase", () => ActivationKeyManager.ReadActivationKey(" ", _product));
+        Assert.Throws<ArgumentException>("productCode", () => ActivationKeyManager.ReadActivationKey("secret", ""));
+        Assert.Throws<ArgumentException>("productCode", () => ActivationKeyManager.DeleteActivationKey(""));
+        Assert.Throws<ArgumentException>("productCode", () => ActivationKeyManager.HasActivationKey(""));
+        Assert.False(ActivationKeyManager.HasActivationKey(_product));
+    }
+}

@@ -1,0 +1,36 @@
+using System.ComponentModel;
+using BonusTools.Shared;
+
+namespace BonusTools.Tests;
+
+public class BonusToolsTests
+{
+    [Fact]
+    public void ColourLookupNeedsAnExactRgbMatch()
+    {
+        var colours = new List<ColourUtils.ColorName>
+        {
+            new() { name = "Red", rgb = "255,0,0" },
+            new() { name = "Navy", rgb = "0,0,128" },
+        };
+
+        Assert.Equal("Navy", ColourUtils.getColorNameFromRgb(colours, "0,0,128"));
+        Assert.Null(ColourUtils.getColorNameFromRgb(colours, "0, 0, 128"));
+    }
+
+    [Fact]
+    public void FillPatternRowRaisesPropertyChangedForEachEditedColumn()
+    {
+        var row = new cl_118FillPatternReference("1", "Solid", "2", "Hatch", "");
+        var raised = new List<string?>();
+        row.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+        row.primaryId = "3";
+        row.primary = "Cross";
+        row.secondaryId = "4";
+        row.secondary = "Dots";
+        row.notes = "checked";
+
+        Assert.Equal(new[] { "primaryId", "primary", "secondaryId", "secondary", "notes" }, raised);
+    }
+}
