@@ -10,12 +10,12 @@ public class BonusToolsTests
     {
         var colours = new List<ColourUtils.ColorName>
         {
-            new() { name = "Red", rgb = "255,0,0" },
-            new() { name = "Navy", rgb = "0,0,128" },
+            new() { name = "Red", rgb = "#FF0000" },
+            new() { name = "Navy", rgb = "#000080" },
         };
 
-        Assert.Equal("Navy", ColourUtils.getColorNameFromRgb(colours, "0,0,128"));
-        Assert.Null(ColourUtils.getColorNameFromRgb(colours, "0, 0, 128"));
+        Assert.Equal("Navy", ColourUtils.getColorNameFromRgb(colours, "#000080"));
+        Assert.Null(ColourUtils.getColorNameFromRgb(colours, "#ff0000"));
     }
 
     [Fact]
