@@ -3,47 +3,35 @@ using TorvaRen.Sdk;
 
 namespace BonusTools.Tests;
 
-public class ActivationKeyManagerTests
+public sealed class ActivationKeyManagerTests : IDisposable
 {
     private readonly string _product = "bonustools-tests-" + Guid.NewGuid().ToString("N");
+
+    public void Dispose() => ActivationKeyManager.DeleteActivationKey(_product);
 
     [Fact]
     public void SavedKeyIsStoredEncryptedReadBackAndDeleted()
     {
-        try
-        {
-            ActivationKeyManager.SaveActivationKey("AAAA-BBBB-CCCC-DDDD", "secret", _product);
+        ActivationKeyManager.SaveActivationKey("AAAA-BBBB-CCCC-DDDD", "secret", _product);
 
-            Assert.True(ActivationKeyManager.HasActivationKey(_product));
-            string file = Directory.GetFiles(
-                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TorvaRen", "ActivationKeys"),
-                _product + ".*").Single();
-            Assert.DoesNotContain("AAAA-BBBB", File.ReadAllText(file));
-            Assert.Equal("AAAA-BBBB-CCCC-DDDD", ActivationKeyManager.ReadActivationKey("secret", _product));
+        Assert.True(ActivationKeyManager.HasActivationKey(_product));
+        string file = Directory.GetFiles(
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TorvaRen", "ActivationKeys"),
+            _product + ".*").Single();
+        Assert.DoesNotContain("AAAA-BBBB", File.ReadAllText(file));
+        Assert.Equal("AAAA-BBBB-CCCC-DDDD", ActivationKeyManager.ReadActivationKey("secret", _product));
 
-            Assert.True(ActivationKeyManager.DeleteActivationKey(_product));
-            Assert.False(ActivationKeyManager.HasActivationKey(_product));
-            Assert.Null(ActivationKeyManager.ReadActivationKey("secret", _product));
-            Assert.False(ActivationKeyManager.DeleteActivationKey(_product));
-        }
-        finally
-        {
-            ActivationKeyManager.DeleteActivationKey(_product);
-        }
+        Assert.True(ActivationKeyManager.DeleteActivationKey(_product));
+        Assert.False(ActivationKeyManager.HasActivationKey(_product));
+        Assert.Null(ActivationKeyManager.ReadActivationKey("secret", _product));
+        Assert.False(ActivationKeyManager.DeleteActivationKey(_product));
     }
 
     [Fact]
     public void WrongPassphraseFails()
     {
-        try
-        {
-            ActivationKeyManager.SaveActivationKey("AAAA-BBBB-CCCC-DDDD", "secret", _product);
-            Assert.ThrowsAny<CryptographicException>(() => ActivationKeyManager.ReadActivationKey("other", _product));
-        }
-        finally
-        {
-            ActivationKeyManager.DeleteActivationKey(_product);
-        }
+        ActivationKeyManager.SaveActivationKey("AAAA-BBBB-CCCC-DDDD", "secret", _product);
+        Assert.ThrowsAny<CryptographicException>(() => ActivationKeyManager.ReadActivationKey("other", _product));
     }
 
     [Fact]
