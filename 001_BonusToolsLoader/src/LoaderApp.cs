@@ -130,226 +130,226 @@ public abstract class CommandStubBase : IExternalCommand
 }
 
 /// <summary>
-/// All stubs carry ReadOnly and Manual; the forwarded command runs under the attributes of the stub
-/// that Revit invoked.
+/// All stubs carry Manual transaction and regeneration, so the forwarded command can open its own
+/// transactions; it runs under the attributes of the stub that Revit invoked.
 /// </summary>
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_05_About : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_07_Settings : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_08_FamilyTracking : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_09_Level3dViews : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_10_Workset3dViews : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_100_ScheduleUsage : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_101_SelectTitleBlocks : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_102_RevisionClouds : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_103_WallDirection : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_104_ReplaceLineStyles : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_105_TagAll : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_106_ScheduleBrowser : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_107_NextNumber : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_108_AddProjectSharedParameters : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_109_TopoToFollowTopo : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_11_3dElement : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_110_LegendUsage : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_111_SharedParameterUsage : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_112_DockableDialog : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_113_DockableElementDialog : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_114_FillPatterns : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_115_SearchTools : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_116_LineStyles : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_117_3dSelectionBox : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_118_DesignOptionList : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_119_AreasToRooms : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_12_ChangeText : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_120_DynamicWarnings : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_121_DocumentMarcos : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_122_ElementUsage : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_123_SubCategoryMap : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_124_UpdateKeyPlan : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_125_AutoViewRenamer : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_126_FamilyInfo : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_127_StyleOutput : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_128_FilterUsage : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_129_Relationships : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_13_Dimensions : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_130_ReviewWarnings : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_131_RepathRevitLocally : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_132_ReloadFromLinks : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_133_ExportLinks : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_134_RemoveOtherSubCategories : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_135_PrintAndExport : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_136_ExportRevitServerModels : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_137_KeynoteBrowser : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_139_PinnedElements : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_14_CreateFloor : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_140_ListElementsInViews : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_141_ConstrainedElements : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_142_PriraViaAudit : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_143_ConvertDWGs : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_144_MaterialUsageReassignment : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_145_LayerProperties : CommandStubBase { }
 
-[Transaction(TransactionMode.ReadOnly)]
+[Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
 public class ExtCmd_146_KeynoteUsage : CommandStubBase { }
 

@@ -34,6 +34,7 @@ internal static class UpdateApplicator
             return;
         }
 
+        bool restoreBackup = false;
         try
         {
             string metaJson = File.ReadAllText(stagedMeta);
@@ -59,9 +60,13 @@ internal static class UpdateApplicator
             }
 
             if (File.Exists(mainDll))
+            {
                 File.Copy(mainDll, backupDll, overwrite: true);
+                restoreBackup = true;
+            }
 
             File.Copy(stagedDll, mainDll, overwrite: true);
+            restoreBackup = false;
             // Staged files are deleted only after the copy succeeds, so a failed copy ends in the
             // catch, which discards them.
             File.Delete(stagedDll);
@@ -72,6 +77,10 @@ internal static class UpdateApplicator
         catch (Exception ex)
         {
             Log(directory, $"ApplyIfStaged error: {ex.Message}");
+            // A copy that failed partway can leave BonusTools.dll missing or cut short, so the
+            // backup taken just before it is put back.
+            if (restoreBackup)
+                try { File.Copy(backupDll, mainDll, overwrite: true); } catch { }
             // Any failure discards the staged pair so the same bad update is not retried on every
             // start.
             Discard(stagedDll, stagedMeta);

@@ -1,4 +1,5 @@
 using System.Runtime.Loader;
+using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using BonusToolsLoader;
@@ -57,6 +58,16 @@ public class LoaderAppTests(StartedLoader loader)
 
         Assert.Equal(Result.Succeeded, result);
         Assert.Contains("About Bonus Tools", output);
+    }
+
+    [Fact]
+    public void EveryStubLetsItsCommandOpenTransactions()
+    {
+        var modes = typeof(CommandStubBase).Assembly.GetTypes()
+            .Where(type => type.IsSubclassOf(typeof(CommandStubBase)))
+            .Select(type => type.CustomAttributes.Single(a => a.AttributeType == typeof(TransactionAttribute)).ConstructorArguments[0].Value);
+
+        Assert.All(modes, mode => Assert.Equal((int)TransactionMode.Manual, mode));
     }
 
     [Fact]

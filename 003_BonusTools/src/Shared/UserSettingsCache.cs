@@ -30,11 +30,11 @@ namespace BonusTools.Shared
         public static Dictionary<string, string> SessionSettingSources { get; set; } = new Dictionary<string, string>();
 
         /// <summary>
-        /// A missing entry counts as the license default here, while IsIndividual treats it as not
-        /// individual; the two are not negations of each other.
+        /// A missing entry is the user's own value, so it is not the license default here, while
+        /// IsIndividual treats it as not individual; the two are not negations of each other.
         /// </summary>
         public static bool IsLicenseDefault(string field)
-            => !SessionSettingSources.TryGetValue(field, out string source) || source == "default";
+            => SessionSettingSources.TryGetValue(field, out string source) && source == "default";
 
         /// <summary>Did the server supply this setting as the user's own customized value? Used by
         /// defaults-only settings (general, healthCheck) to decide whether to apply the resolved
