@@ -21,7 +21,7 @@ public class BonusToolsTests
     [Fact]
     public void FillPatternRowRaisesPropertyChangedForEachEditedColumn()
     {
-        var row = new cl_118FillPatternReference("1", "Solid", "2", "Hatch", "");
+        var row = new FillPatternReference("1", "Solid", "2", "Hatch", "");
         var raised = new List<string?>();
         row.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
 

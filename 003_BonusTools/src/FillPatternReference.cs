@@ -6,7 +6,7 @@ namespace BonusTools {
     /// One row of the fill-pattern mapping. Every property setter raises PropertyChanged, so bound
     /// views refresh after any edit.
     /// </summary>
-    public class cl_118FillPatternReference : INotifyPropertyChanged {
+    public class FillPatternReference : INotifyPropertyChanged {
 
         private string _PrimaryId;
         private string _Primary;
@@ -18,7 +18,7 @@ namespace BonusTools {
         /// Stores the values as given, with no checks and no notification, since nothing is bound
         /// yet.
         /// </summary>
-        public cl_118FillPatternReference(string primaryId, string primary, string secondaryId, string secondary, string notes) { 
+        public FillPatternReference(string primaryId, string primary, string secondaryId, string secondary, string notes) { 
             _PrimaryId = primaryId;
             _Primary = primary;
             _SecondaryId = secondaryId;
